@@ -3,8 +3,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using ImageMagick;
-using DaltaDor.Commons;
-using DaltaDor.Controls;
 using Component;
 using Point = System.Drawing.Point;
 
