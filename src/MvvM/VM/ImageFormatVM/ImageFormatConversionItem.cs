@@ -48,11 +48,18 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
         public bool? IsChecked
         {
             get => _isChecked;
-            set => SetProperty(ref _isChecked, value);
+            set
+            {
+                var last = _isChecked;
+                if (SetProperty(ref _isChecked, value))
+                {
+                    Last = last;
+                }
+            }
         }
 
         /// <summary>
-        /// 上一次取消勾选时的状态
+        /// 勾选状态变化前的值
         /// </summary>
         public bool? Last { get; set; }
 
