@@ -40,6 +40,7 @@ namespace DaltaDor
                 return;
             }
             base.OnStartup(e);
+            new MainWindow().Show();
         }
 
         protected override void OnExit(ExitEventArgs e)

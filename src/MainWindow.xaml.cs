@@ -733,6 +733,10 @@ namespace DaltaDor
                     BtnRefresh.Dispatcher.Invoke(() => BtnRefresh.IsEnabled = true);
                 });
             }
+            else
+            {
+                SetLoginUIViewItem();
+            }
         }
 
         private void BtnAuthority_Click(object sender, RoutedEventArgs e)

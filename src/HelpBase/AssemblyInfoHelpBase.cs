@@ -40,7 +40,12 @@ namespace DaltaDor
             get
             {
                 var path = ConfigurationIni.Read_ini("SavePath", "Node");
-                return string.IsNullOrWhiteSpace(path) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Title) : path;
+                if (string.IsNullOrWhiteSpace(path))
+                {
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), Title);
+                    Directory.CreateDirectory(path);
+                }
+                return path;
             }
         }
 

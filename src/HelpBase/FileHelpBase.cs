@@ -105,9 +105,21 @@ namespace DaltaDor
         /// </summary>
         public static List<string> GetFiles(string folder, List<string>? patterns)
         {
-            return Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
+            var files = Directory.EnumerateFiles(folder)
                 .Where(f => patterns == null || patterns.Contains("*" + Path.GetExtension(f).ToLower()))
                 .ToList();
+            foreach (var sub in Directory.EnumerateDirectories(folder))
+            {
+                try
+                {
+                    files.AddRange(GetFiles(sub, patterns));
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    //跳过无权访问的子文件夹
+                }
+            }
+            return files;
         }
     }
 }

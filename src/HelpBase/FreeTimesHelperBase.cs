@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace DaltaDor
@@ -46,7 +47,10 @@ namespace DaltaDor
             {
                 try
                 {
-                    File.WriteAllText(FilePath, (UsedTimes + 1).ToString());
+                    int used = UsedTimes + 1;
+                    File.WriteAllText(FilePath, used.ToString());
+                    //本次运行的计数不低于保存的次数
+                    AssemblyInfoHelpBase.FreeTimesNumBer = Math.Max(AssemblyInfoHelpBase.FreeTimesNumBer, used);
                 }
                 catch { }
             }

@@ -112,6 +112,9 @@ namespace DaltaDor.Tests
             Assert.Equal("2", FreeTimesHelperBase.GetFreeTimesData());
             // A new run starts from the stored count.
             Assert.Equal(2, AssemblyInfoHelpBase.FreeTimesNumBer);
+            // A batch's free use counts for ticked rows too.
+            FreeTimesHelperBase.SetFreeTimesData();
+            Assert.Equal(3, AssemblyInfoHelpBase.FreeTimesNumBer);
         }
 
         [Fact]

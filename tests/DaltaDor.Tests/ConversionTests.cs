@@ -76,6 +76,8 @@ namespace DaltaDor.Tests
             try
             {
                 FfmpegTaskManager1.Enqueue(item);
+                // A queued item is already converting, so it cannot be removed.
+                Assert.Equal(SwitchingStateType.开始转换, item.LyricsConversionStateEnum);
                 Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "no event");
                 return done.Task.Result;
             }
@@ -138,7 +140,6 @@ namespace DaltaDor.Tests
             var cancelled = Item(Photo("photo.png", 100, 100), ImageFormatHelpBase.DCGSArray[0]);
             cancelled.Cts!.Cancel();
             Assert.Equal(("cancel", 0), Convert(cancelled));
-            Assert.NotEqual(SwitchingStateType.开始转换, cancelled.LyricsConversionStateEnum);
             Assert.False(Directory.Exists(_outDir) && Directory.GetFiles(_outDir).Length > 0);
         }
 

@@ -24,6 +24,9 @@ namespace IMG360_Compress
         [DllImport("shell32.dll")]
         private static extern void DragFinish(IntPtr hDrop);
 
+        [DllImport("ole32.dll")]
+        private static extern int RevokeDragDrop(IntPtr hwnd);
+
         [DllImport("user32.dll")]
         private static extern bool ChangeWindowMessageFilterEx(IntPtr hWnd, uint message, uint action, IntPtr pChangeFilterStruct);
 
@@ -44,6 +47,8 @@ namespace IMG360_Compress
             ChangeWindowMessageFilterEx(hwnd, WM_DROPFILES, MSGFLT_ALLOW, IntPtr.Zero);
             ChangeWindowMessageFilterEx(hwnd, WM_COPYDATA, MSGFLT_ALLOW, IntPtr.Zero);
             ChangeWindowMessageFilterEx(hwnd, WM_COPYGLOBALDATA, MSGFLT_ALLOW, IntPtr.Zero);
+            // WPF 注册的 OLE 拖放目标会让资源管理器走 OLE 拖放（跨权限被拦截），撤销后才会收到 WM_DROPFILES
+            RevokeDragDrop(hwnd);
             DragAcceptFiles(hwnd, true);
             HwndSource.AddHook(WndProc);
         }

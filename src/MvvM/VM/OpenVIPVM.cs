@@ -187,6 +187,11 @@ namespace DaltaDor.MvvM.VM
                 SettingsDefaultHelpBase.IsLogin = true;
                 UserConfigHelperBase.SetUserData(EncryptionHelperBase.Encrypt(JsonConvert.SerializeObject(config)));
             }
+            else
+            {
+                //已登录的账号读取并保存新的会员状态与到期时间
+                AssemblyInfoHelpBase.GetUserVIPAndSetUserData();
+            }
             PaymentSuccessChange?.Invoke();
         }
 

@@ -26,6 +26,8 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
         public static void Enqueue(ImageFormatConversionItem item)
         {
             Interlocked.Increment(ref activeTasks);
+            //排队时即为转换中，转换完成前不能移除
+            item.LyricsConversionStateEnum = SwitchingStateType.开始转换;
             lock (_lock)
             {
                 _last = _last.ContinueWith(_ => Run(item), TaskScheduler.Default);
@@ -39,7 +41,6 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
             {
                 var token = item.Cts?.Token ?? CancellationToken.None;
                 token.ThrowIfCancellationRequested();
-                item.LyricsConversionStateEnum = SwitchingStateType.开始转换;
                 item.IsIndeterminate = true;
                 item.Progress = 0;
                 item.OutFilePath = Convert(item, token);
