@@ -336,9 +336,12 @@ namespace DaltaDor
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        throw;
+                        // A pipe error ends only this pass; the loop waits a second and serves
+                        // the next client.
+                        LogHelpBase.LogException(ex, "error_log");
+                        App._cancellationTokenSource.Token.WaitHandle.WaitOne(1000);
                     }
                 }
             }, TaskCreationOptions.LongRunning);

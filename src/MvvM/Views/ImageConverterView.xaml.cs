@@ -350,8 +350,11 @@ namespace DaltaDor.MvvM.Views
             catch (Exception eee)
             {
                 // Any failure while queuing the item is handled as a cancellation of that item;
-                // item may still be null if the lookup failed.
-                FfmpegTaskManager1_OnCancelTheTaskChanged(item);
+                // when the lookup failed there is no item to reset.
+                if (item != null)
+                {
+                    FfmpegTaskManager1_OnCancelTheTaskChanged(item);
+                }
             }
         }
         /// <summary>
@@ -703,9 +706,6 @@ namespace DaltaDor.MvvM.Views
             List<ImageFormatConversionItem> tempObc = this.VM.Obc.ToList();
             try
             {
-                // IsConverted is set before the early returns, so an empty list or a running
-                // conversion still leaves the batch flag set.
-                this.IsConverted = true;
                 if (tempObc == null || tempObc?.Count <= 0)
                 {
                     return;
@@ -815,8 +815,10 @@ namespace DaltaDor.MvvM.Views
                     outputImageFormat = new OutputImageFormatHelpBase(CmbDCGS.SelectedItem as GlobalComboBox, scalePercentTest, qualityTest, CmbDPI.SelectedItem as GlobalComboBox);
                 });
 
-                // The batch size is recorded so SetPrgAll can report overall progress as finished
-                // items over this count.
+                // The batch flag is set only once the batch is queued, so an empty list, a running
+                // conversion or a declined trial leaves it clear. The batch size is recorded so
+                // SetPrgAll can report overall progress as finished items over this count.
+                this.IsConverted = true;
                 IsConvertedArrayCount = tempObc.Count();
                 foreach (ImageFormatConversionItem item in tempObc)
                 {
@@ -990,17 +992,17 @@ namespace DaltaDor.MvvM.Views
                             var tempWidth = ImageInfo.Width;
                             var tempHeight = ImageInfo.Height;
                             // Any image larger than 1920x1080 on either side is replaced by a
-                            // resized copy, and the stored size is set to exactly 1920*1080
-                            // whatever the real aspect ratio, so a 4000x3000 photo is listed as
-                            // 1920*1080 rather than its scaled 1440*1080.
+                            // resized copy, and the stored size is the copy's own, so a 4000x3000
+                            // photo is listed as its scaled 1440*1080.
                             if (ImageInfo.Width > 1920 || ImageInfo.Height > 1080)
                             {
                                 // The resized copy becomes RealPath, so conversion reads the
                                 // reduced image and the original pixels are not used past this
                                 // point.
                                 sourcePath = ImageFormatHelpBase.SafeLoadAndResize(sourcePath, out int originalWidth, out int originalHeight, maxWidth: 1920, maxHeight: 1080);
-                                tempWidth = 1920;
-                                tempHeight = 1080;
+                                var resizedInfo = ImageFormatHelpBase.GetImageInfo(sourcePath, out _);
+                                tempWidth = resizedInfo.Width;
+                                tempHeight = resizedInfo.Height;
                                 realPath = sourcePath;
 
                                 ImageInfo.Height = tempHeight;
@@ -1061,6 +1063,7 @@ namespace DaltaDor.MvvM.Views
                     }
                     catch (Exception EE)
                     {
+                        ErrorMsgArray.Add(item);
                         LogHelpBase.LogException(EE, "error_log");
                     }
 
@@ -1315,7 +1318,7 @@ namespace DaltaDor.MvvM.Views
 
         #region livp格式
         /// <summary>
-        /// Extracts a .livp package with 7-Zip into a new timestamped temp folder and returns the
+        /// Extracts a .livp package with 7-Zip into a new temp folder of its own and returns the
         /// first .heic file found, or null when extraction fails or no HEIC is present.
         /// </summary>
         private string? Livp(string filelivp)
@@ -1323,9 +1326,9 @@ namespace DaltaDor.MvvM.Views
             string? heicpath = null;
             try
             {
-                // The folder name is based on the time to the second, so two packages extracted
-                // within the same second share a folder.
-                var savepath1 = Path.Combine(System.IO.Path.GetTempPath(), AssemblyInfoHelpBase.Title, "temp_" + DateTime.Now.ToString("yyyyMMddHHmmss"));
+                // The folder name carries the time and a new GUID, so two packages extracted
+                // within the same second get separate folders.
+                var savepath1 = Path.Combine(System.IO.Path.GetTempPath(), AssemblyInfoHelpBase.Title, "temp_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N"));
 
                 if (!System.IO.Directory.Exists(savepath1))
                 {
