@@ -28,7 +28,7 @@ namespace DaltaDor
     /// </summary>
     public partial class MainWindow : Window
     {
-        private DaltaDor.MvvM.Views.ImageConverterView? ui1;
+        private DaltaDor.MvvM.Views.ImageConverterView? imageConverterView;
         public static MainWindow? Pub_Initialize;
         private bool IsRunAsAdministrator;
 
@@ -64,7 +64,7 @@ namespace DaltaDor
                         return;
 
                     // Drops are ignored until Loaded has created the converter view.
-                    if (ui1 == null)
+                    if (imageConverterView == null)
                         return;
 
                     string[] allowedExtensions = DaltaDor.ImageFormatHelpBase.ImageFileFormat.Split(';');
@@ -73,13 +73,13 @@ namespace DaltaDor
                     // first path is taken as a folder, and the rest of the drop is ignored.
                     if (DropFilePaths.All(file => allowedExtensions.Contains("*" + System.IO.Path.GetExtension(file).ToLower())))
                     {
-                        ui1.AddFile(DropFilePaths);
+                        imageConverterView.AddFile(DropFilePaths);
                     }
                     else
                     {
                         if (!System.IO.Directory.Exists(DropFilePaths[0]))
                             return;
-                        ui1.AddFolder(DropFilePaths[0]);
+                        imageConverterView.AddFolder(DropFilePaths[0]);
                     }
                 };
             }
@@ -278,9 +278,9 @@ namespace DaltaDor
                     SetMaskLayer(Visibility.Collapsed);
                 }
 
-                if (ui1 == null)
-                    ui1 = new DaltaDor.MvvM.Views.ImageConverterView();
-                CC.Content = ui1;
+                if (imageConverterView == null)
+                    imageConverterView = new DaltaDor.MvvM.Views.ImageConverterView();
+                CC.Content = imageConverterView;
             }
             catch (Exception ex)
             {

@@ -37,7 +37,7 @@ namespace DaltaDor
         /// <summary>
         /// 拖入的是文件且扩展名都在 formats 中
         /// </summary>
-        public static bool IsValidAudioFile(DragEventArgs e, string formats)
+        public static bool IsValidImageFile(DragEventArgs e, string formats)
         {
             if (!e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetData(DataFormats.FileDrop) is not string[] paths || paths.Length == 0)
             {

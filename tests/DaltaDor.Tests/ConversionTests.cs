@@ -77,7 +77,7 @@ namespace DaltaDor.Tests
             {
                 FfmpegTaskManager1.Enqueue(item);
                 // A queued item is already converting, so it cannot be removed.
-                Assert.Equal(SwitchingStateType.开始转换, item.LyricsConversionStateEnum);
+                Assert.Equal(SwitchingStateType.开始转换, item.ConversionState);
                 Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "no event");
                 return done.Task.Result;
             }

@@ -103,7 +103,7 @@ namespace DaltaDor.MvvM.Views
             obj.IsIndeterminate = false;
             obj.Progress = 100;
             obj.IsChecked = false;
-            obj.LyricsConversionStateEnum = SwitchingStateType.转换成功;
+            obj.ConversionState = SwitchingStateType.转换成功;
             SetPrgAll(100);
 
             // Each successful conversion is recorded against the free trial count.
@@ -118,7 +118,7 @@ namespace DaltaDor.MvvM.Views
         {
             obj.IsIndeterminate = false;
             obj.IsChecked = false;
-            obj.LyricsConversionStateEnum = SwitchingStateType.转换失败;
+            obj.ConversionState = SwitchingStateType.转换失败;
             obj.Progress = 0;
             obj.ErrorVis = Visibility.Visible;
             obj.NormalVis = Visibility.Collapsed;
@@ -135,7 +135,7 @@ namespace DaltaDor.MvvM.Views
         {
             obj.IsIndeterminate = false;
             obj.Cts = null;
-            obj.LyricsConversionStateEnum = SwitchingStateType.停止转换;
+            obj.ConversionState = SwitchingStateType.停止转换;
             SetPrgAll(100);
             if (FfmpegTaskManager1.activeTasks <= 0)
             {
@@ -446,7 +446,7 @@ namespace DaltaDor.MvvM.Views
                 string hashCode = button.Uid;
                 ImageFormatConversionItem? item = this.VM.GetObcHashCode(hashCode);
                 // An item that is converting cannot be removed.
-                if (item.LyricsConversionStateEnum == SwitchingStateType.开始转换)
+                if (item.ConversionState == SwitchingStateType.开始转换)
                 {
                     return;
                 }
@@ -711,7 +711,7 @@ namespace DaltaDor.MvvM.Views
                     return;
                 }
                 // A new batch is refused while any item is still converting.
-                if (tempObc.Any(w => w.LyricsConversionStateEnum == SwitchingStateType.开始转换))
+                if (tempObc.Any(w => w.ConversionState == SwitchingStateType.开始转换))
                 {
                     return;
                 }
@@ -1152,8 +1152,8 @@ namespace DaltaDor.MvvM.Views
             tempArray.ForEach(f => { f = f.Trim('*'); });
 
 
-            var mp3filelist = FileHelpBase.GetFiles(tempFolderPath, tempArray.ToList());
-            if (mp3filelist == null || mp3filelist?.Count <= 0)
+            var imagefilelist = FileHelpBase.GetFiles(tempFolderPath, tempArray.ToList());
+            if (imagefilelist == null || imagefilelist?.Count <= 0)
             {
                 MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Visible);
                 WarningMessageWindow warningMessageWindow = new WarningMessageWindow(WarningMessageType.Warning, "提示", "这个文件夹没有找到图片文件。", "这个文件夹没有找到图片文件。");
@@ -1163,7 +1163,7 @@ namespace DaltaDor.MvvM.Views
             }
             // Raises the mask here; AddFile raises it again and clears it when its batch finishes.
             MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Visible);
-            AddFile(mp3filelist.ToArray());
+            AddFile(imagefilelist.ToArray());
         }
 
         public void WarningMessageShow(List<string> listarray)
@@ -1197,7 +1197,7 @@ namespace DaltaDor.MvvM.Views
         { // 当文件被拖拽进窗口时触发
             try
             {
-                if (ImageFormatHelpBase.IsValidAudioFile(e, ImageFormatHelpBase.ImageFileFormat))
+                if (ImageFormatHelpBase.IsValidImageFile(e, ImageFormatHelpBase.ImageFileFormat))
                 {
                     e.Effects = DragDropEffects.Copy;
                 }
@@ -1214,7 +1214,7 @@ namespace DaltaDor.MvvM.Views
             // 当文件在窗口上拖动时触发
             try
             {
-                if (ImageFormatHelpBase.IsValidAudioFile(e, ImageFormatHelpBase.ImageFileFormat))
+                if (ImageFormatHelpBase.IsValidImageFile(e, ImageFormatHelpBase.ImageFileFormat))
                 {
                     e.Effects = DragDropEffects.Copy;
                 }
@@ -1231,7 +1231,7 @@ namespace DaltaDor.MvvM.Views
         { // 当文件被释放时触发
             try
             {
-                if (ImageFormatHelpBase.IsValidAudioFile(e, ImageFormatHelpBase.ImageFileFormat))
+                if (ImageFormatHelpBase.IsValidImageFile(e, ImageFormatHelpBase.ImageFileFormat))
                 {
                     string[]? openFileArray = (string[]?)e.Data.GetData(DataFormats.FileDrop);
                     if (openFileArray == null || (openFileArray != null && openFileArray.Length == 0)) return;
@@ -1260,7 +1260,7 @@ namespace DaltaDor.MvvM.Views
         {
             if (this.VM.Obc.Count <= 0) return;
             // The list cannot be cleared while any item is converting.
-            if (this.VM.Obc.Any(w => w.LyricsConversionStateEnum == SwitchingStateType.开始转换))
+            if (this.VM.Obc.Any(w => w.ConversionState == SwitchingStateType.开始转换))
             {
                 return;
             }

@@ -27,7 +27,7 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
         {
             Interlocked.Increment(ref activeTasks);
             //排队时即为转换中，转换完成前不能移除
-            item.LyricsConversionStateEnum = SwitchingStateType.开始转换;
+            item.ConversionState = SwitchingStateType.开始转换;
             lock (_lock)
             {
                 _last = _last.ContinueWith(_ => Run(item), TaskScheduler.Default);

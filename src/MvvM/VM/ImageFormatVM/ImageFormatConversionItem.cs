@@ -85,7 +85,7 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
             return HashCodeStr;
         }
 
-        public SwitchingStateType LyricsConversionStateEnum { get; set; } = SwitchingStateType.未转换;
+        public SwitchingStateType ConversionState { get; set; } = SwitchingStateType.未转换;
 
         public CancellationTokenSource? Cts { get; set; }
 
