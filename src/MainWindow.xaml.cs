@@ -52,7 +52,7 @@ namespace DaltaDor
                 // fires.
                 this.SourceInitialized += (sender, e) =>
                 {
-                WindowInteropHelper windowInteropHelper = new(this as Window);
+                WindowInteropHelper windowInteropHelper = new(this);
                 wpfDragHelper.HwndSource = HwndSource.FromHwnd(windowInteropHelper.Handle);
                 wpfDragHelper.AddHook();
                 };

@@ -26,7 +26,7 @@ namespace DaltaDor
         /// </summary>
         public static string? GetIsoccupy(string openid, string username, string logintype)
         {
-            return Send($"/api/isoccupy?openid={Q(openid)}&username={Q(username)}&logintype={Q(logintype)}&devicecode={Q(AssemblyInfoHelpBase.DeviceCode)}")?.Trim();
+            return Send($"/api/isoccupy?openid={Escape(openid)}&username={Escape(username)}&logintype={Escape(logintype)}&devicecode={Escape(AssemblyInfoHelpBase.DeviceCode)}")?.Trim();
         }
 
         /// <summary>
@@ -34,18 +34,18 @@ namespace DaltaDor
         /// </summary>
         public static string GetExpireDate(string? openid, string ptype)
         {
-            var text = Send($"/api/expiredate?openid={Q(openid)}&ptype={Q(ptype)}");
+            var text = Send($"/api/expiredate?openid={Escape(openid)}&ptype={Escape(ptype)}");
             return string.IsNullOrWhiteSpace(text) ? "pdf360_null" : text!.Trim();
         }
 
         public static LoginStateModel? GetVipState(string openid)
         {
-            return Send<LoginStateModel>($"/api/vip?openid={Q(openid)}");
+            return Send<LoginStateModel>($"/api/vip?openid={Escape(openid)}");
         }
 
         public static LoginStateModel? GetUserInfo(string openid, string username, string logintype)
         {
-            return Send<LoginStateModel>($"/api/userinfo?openid={Q(openid)}&username={Q(username)}&logintype={Q(logintype)}");
+            return Send<LoginStateModel>($"/api/userinfo?openid={Escape(openid)}&username={Escape(username)}&logintype={Escape(logintype)}");
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace DaltaDor
         /// </summary>
         public static UserConfingModel? GetLoginState(string ticket, string? openVipGuid)
         {
-            return Send<UserConfingModel>($"/api/login/state?ticket={Q(ticket)}&openvipguid={Q(openVipGuid)}");
+            return Send<UserConfingModel>($"/api/login/state?ticket={Escape(ticket)}&openvipguid={Escape(openVipGuid)}");
         }
 
         /// <summary>
@@ -74,10 +74,10 @@ namespace DaltaDor
 
         public static bool GetPayOrderState(string orderid)
         {
-            return Send($"/api/pay/state?orderid={Q(orderid)}")?.Trim() == "1";
+            return Send($"/api/pay/state?orderid={Escape(orderid)}")?.Trim() == "1";
         }
 
-        private static string Q(string? value) => Uri.EscapeDataString(value ?? "");
+        private static string Escape(string? value) => Uri.EscapeDataString(value ?? "");
 
         /// <summary>
         /// 有body时POST JSON，否则GET；失败返回null

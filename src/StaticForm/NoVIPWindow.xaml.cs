@@ -37,7 +37,7 @@ namespace DaltaDor.StaticForm
             Win32_WindowHandle.CenterWindowToTarget(this, 0);
             // Applied on Loaded, so a label assigned after construction but before showing still
             // appears.
-            this.btnContinue.Content = Btncontinue.ToString();
+            this.btnContinue.Content = Btncontinue;
         }
 
         private void BtnShutdown_Click(object sender, RoutedEventArgs e)
@@ -93,11 +93,11 @@ namespace DaltaDor.StaticForm
             double verticalScale = 1.0;
             // Without a presentation source yet, both scales stay 1.0 and the sizes are compared
             // in DIPs.
-            var source2 = PresentationSource.FromVisual(this);
-            if (source2 != null)
+            var source = PresentationSource.FromVisual(this);
+            if (source != null)
             {
-                horizontalScale = source2.CompositionTarget.TransformToDevice.M11;
-                verticalScale = source2.CompositionTarget.TransformToDevice.M22;
+                horizontalScale = source.CompositionTarget.TransformToDevice.M11;
+                verticalScale = source.CompositionTarget.TransformToDevice.M22;
             }
 
             // 换算成物理像素

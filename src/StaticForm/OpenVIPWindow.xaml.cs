@@ -23,7 +23,7 @@ namespace DaltaDor.StaticForm
         /// <summary>
         /// 开通VIP窗口
         /// </summary>
-        public OpenVIPWindow(double doupon = 0.0)
+        public OpenVIPWindow(double coupon = 0.0)
         {
             InitializeComponent();
             try
@@ -31,7 +31,7 @@ namespace DaltaDor.StaticForm
                 this.Owner = MainWindow.Pub_Initialize;
             }
             catch { }
-            VM.Coupon = doupon;
+            VM.Coupon = coupon;
             VM.executePersonageChange("Loaded");
             this.Loaded += OpenVIPWindow_Loaded;
             this.Closed += OpenVIPWindow_Closed;
@@ -226,7 +226,7 @@ namespace DaltaDor.StaticForm
                 // list must hold at least five items for all buttons to bind.
                 var vip = radioButton.DataContext as VipPriceViewModel;
                 VM.ProductId = vip.Ids;
-                VM.SelectVipPriceItem = radioButton.DataContext as VipPriceViewModel;
+                VM.SelectVipPriceItem = vip;
                 VM.QRPayCode();
             }
         }

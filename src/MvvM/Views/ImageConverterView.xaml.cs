@@ -271,8 +271,8 @@ namespace DaltaDor.MvvM.Views
                             }
                         }
 
-                        item.Last = (bool)false;
-                        item.IsChecked = (bool)false;
+                        item.Last = false;
+                        item.IsChecked = false;
                         return;
                     }
                     else
@@ -302,8 +302,8 @@ namespace DaltaDor.MvvM.Views
                             });
                             if (isVIP)
                             {
-                                item.Last = (bool)false;
-                                item.IsChecked = (bool)false;
+                                item.Last = false;
+                                item.IsChecked = false;
                                 return;
                             }
 
@@ -316,8 +316,8 @@ namespace DaltaDor.MvvM.Views
                             }
                             else
                             {
-                                item.Last = (bool)false;
-                                item.IsChecked = (bool)false;
+                                item.Last = false;
+                                item.IsChecked = false;
                                 MainWindow.Pub_Initialize.SetMaskLayer(Visibility.Collapsed);
                                 return;
                             }
@@ -338,9 +338,9 @@ namespace DaltaDor.MvvM.Views
                 }
                 if (TempIsVIPOpen)
                 {
-                    int scalePercentTest = (int)Math.Round(slider1.Value, MidpointRounding.AwayFromZero);
-                    int qualityTest = (int)Math.Round(slider2.Value, MidpointRounding.AwayFromZero);
-                    OutputImageFormatHelpBase outputImageFormat = new OutputImageFormatHelpBase(CmbDCGS.SelectedItem as GlobalComboBox, scalePercentTest, qualityTest, CmbDPI.SelectedItem as GlobalComboBox);
+                    int scalePercent = (int)Math.Round(slider1.Value, MidpointRounding.AwayFromZero);
+                    int quality = (int)Math.Round(slider2.Value, MidpointRounding.AwayFromZero);
+                    OutputImageFormatHelpBase outputImageFormat = new OutputImageFormatHelpBase(CmbDCGS.SelectedItem as GlobalComboBox, scalePercent, quality, CmbDPI.SelectedItem as GlobalComboBox);
                     item.OutputFormat = outputImageFormat;
                     BtnConversion.IsEnabled = false;
                     item.Cts = new CancellationTokenSource();
@@ -402,7 +402,7 @@ namespace DaltaDor.MvvM.Views
                 // false, set where the trial blocks a start, it stays unchecked.
                 if (isCheck == false && hashCodeItem.Last == null)
                 {
-                    hashCodeItem.IsChecked = (bool)true;
+                    hashCodeItem.IsChecked = true;
                 }
                 hashCodeItem.Last = isCheck;
             }
@@ -810,9 +810,9 @@ namespace DaltaDor.MvvM.Views
                 OutputImageFormatHelpBase outputImageFormat = null;
                 Dispatcher.Invoke(() =>
                 {
-                    int scalePercentTest = (int)Math.Round(slider1.Value, MidpointRounding.AwayFromZero);
-                    int qualityTest = (int)Math.Round(slider2.Value, MidpointRounding.AwayFromZero);
-                    outputImageFormat = new OutputImageFormatHelpBase(CmbDCGS.SelectedItem as GlobalComboBox, scalePercentTest, qualityTest, CmbDPI.SelectedItem as GlobalComboBox);
+                    int scalePercent = (int)Math.Round(slider1.Value, MidpointRounding.AwayFromZero);
+                    int quality = (int)Math.Round(slider2.Value, MidpointRounding.AwayFromZero);
+                    outputImageFormat = new OutputImageFormatHelpBase(CmbDCGS.SelectedItem as GlobalComboBox, scalePercent, quality, CmbDPI.SelectedItem as GlobalComboBox);
                 });
 
                 // The batch flag is set only once the batch is queued, so an empty list, a running
@@ -920,7 +920,7 @@ namespace DaltaDor.MvvM.Views
                             }
                             Dispatcher.Invoke(() =>
                             {
-                                addFileProgress.SetData(item, (double)AddFileIndex / (double)fileArray.Length * 100, AddFileIndex);
+                                addFileProgress.SetData(item, (double)AddFileIndex / fileArray.Length * 100, AddFileIndex);
                             });
                         }
 
@@ -1299,7 +1299,7 @@ namespace DaltaDor.MvvM.Views
                         // During a batch, overall progress is the share of queued items already
                         // finished; with 4 queued and 1 still active, the bar shows 75.
                         var tempSuccessArrayCount = IsConvertedArrayCount - FfmpegTaskManager1.activeTasks;
-                        this.PrgAll.Value = ((double)tempSuccessArrayCount / (double)IsConvertedArrayCount) * 100;
+                        this.PrgAll.Value = ((double)tempSuccessArrayCount / IsConvertedArrayCount) * 100;
                     }
                     else
                     {
