@@ -35,7 +35,7 @@ namespace DaltaDor
         /// <summary>
         /// 输出目录，未设置时为文档下的程序名目录
         /// </summary>
-        public static string SaveFilePathArray
+        public static string SaveFilePath
         {
             get
             {

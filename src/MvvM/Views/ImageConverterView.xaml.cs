@@ -175,7 +175,7 @@ namespace DaltaDor.MvvM.Views
 
         private void SetTbxOutPath()
         {
-            TbxOutPath.Text = AssemblyInfoHelpBase.SaveFilePathArray;
+            TbxOutPath.Text = AssemblyInfoHelpBase.SaveFilePath;
         }
 
         private void listview_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -93,7 +93,7 @@ namespace DaltaDor.MvvM.VM.ImageFormatVM
             }
             token.ThrowIfCancellationRequested();
 
-            var folder = AssemblyInfoHelpBase.SaveFilePathArray;
+            var folder = AssemblyInfoHelpBase.SaveFilePath;
             Directory.CreateDirectory(folder);
             var name = Path.GetFileNameWithoutExtension(string.IsNullOrEmpty(item.FilePath) ? item.RealPath : item.FilePath);
             var outPath = Path.Combine(folder, name + "." + ext);
